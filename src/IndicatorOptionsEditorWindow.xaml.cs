@@ -358,7 +358,7 @@ public partial class IndicatorOptionsEditorWindow : Window
 		public event PropertyChangedEventHandler? PropertyChanged;
 	}
 
-	private void OptionsGrid_SelectionChanged_1(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+	private void OptionsGrid_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
 	{
 	}
 
