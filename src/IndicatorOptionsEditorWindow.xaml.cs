@@ -94,7 +94,6 @@ public partial class IndicatorOptionsEditorWindow : Window
 		{
 			// Prefer SelectedItems (supports multi-selection); fall back to single SelectedItem.
 			var selected = this.OptionsGrid.SelectedItems?
-				.Cast<object>()
 				.OfType<OptionRow>()
 				.ToList();
 
