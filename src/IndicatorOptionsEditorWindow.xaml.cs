@@ -239,19 +239,19 @@ public partial class IndicatorOptionsEditorWindow : Window
 		{
 			// Use the same INI path function MainWindow uses (static private method on MainWindow).
 			var ini = typeof(MainWindow).GetMethod("GetIniPathInHome", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)?.Invoke(null, null) as string;
-			if (!string.IsNullOrWhiteSpace(ini) && System.IO.File.Exists(ini))
+			if (!string.IsNullOrWhiteSpace(ini) && File.Exists(ini))
 			{
-				var psi = new System.Diagnostics.ProcessStartInfo { FileName = ini, UseShellExecute = true };
-				System.Diagnostics.Process.Start(psi);
+				var psi = new ProcessStartInfo { FileName = ini, UseShellExecute = true };
+				Process.Start(psi);
 			}
 			else if (!string.IsNullOrWhiteSpace(ini))
 			{
 				// If the file doesn't exist yet, open the folder so the user can find it.
-				var dir = System.IO.Path.GetDirectoryName(ini);
-				if (!string.IsNullOrWhiteSpace(dir) && System.IO.Directory.Exists(dir))
+				var dir = Path.GetDirectoryName(ini);
+				if (!string.IsNullOrWhiteSpace(dir) && Directory.Exists(dir))
 				{
-					var psi = new System.Diagnostics.ProcessStartInfo { FileName = dir, UseShellExecute = true };
-					System.Diagnostics.Process.Start(psi);
+					var psi = new ProcessStartInfo { FileName = dir, UseShellExecute = true };
+					Process.Start(psi);
 				}
 			}
 		}
@@ -271,8 +271,8 @@ public partial class IndicatorOptionsEditorWindow : Window
 			// Commit any in-cell edit first (otherwise the focused TextBox may not have written to the binding).
 			try
 			{
-				this.OptionsGrid.CommitEdit(System.Windows.Controls.DataGridEditingUnit.Cell, true);
-				this.OptionsGrid.CommitEdit(System.Windows.Controls.DataGridEditingUnit.Row, true);
+				this.OptionsGrid.CommitEdit(DataGridEditingUnit.Cell, true);
+				this.OptionsGrid.CommitEdit(DataGridEditingUnit.Row, true);
 			}
 			catch {}
 
@@ -357,7 +357,7 @@ public partial class IndicatorOptionsEditorWindow : Window
 		public event PropertyChangedEventHandler? PropertyChanged;
 	}
 
-	private void OptionsGrid_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+	private void OptionsGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
 	{
 	}
 
